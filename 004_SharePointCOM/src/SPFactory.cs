@@ -1,0 +1,60 @@
+namespace SharePointCOM
+{
+	using System;
+	using System.IO;
+	using System.Reflection;
+	using System.Runtime.InteropServices;
+
+	
+
+	/// <summary>
+	/// COM-creatable factory; hosts create this class and call GetISPConnector to obtain a
+	/// connector loaded from a subfolder of this assembly's directory.
+	/// </summary>
+	[ComVisible(true)]
+	[Guid("4777635B-2F1E-4930-8AAB-76000CCF422A")]
+	[ClassInterface(ClassInterfaceType.None)]
+	public class SPFactory : ISPFactory
+	{
+		public SPFactory()
+		{
+		}
+		public ISPConnector GetISPConnector()
+		{
+			ISPConnector connector = null;
+			Assembly assem = null;
+			Type type = null;
+
+			OperatingSystem osInfo = System.Environment.OSVersion;
+			// Major 6 with minor 1 or higher is treated as the newer platform; note that major 10
+			// with minor 0 fails this test and falls through to the other branch.
+			bool isWin7 = osInfo.Version.Major >= 6 && osInfo.Version.Minor >= 1;
+			
+			string execDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			if (isWin7)
+			{
+				// Paths are relative to this assembly's location, so both connector assemblies
+				// must be deployed beside it.
+				assem = Assembly.LoadFrom(execDir + @"\SharePoint\2013\SharePoint2013.dll");
+				type = assem.GetType("SharePoint2013.SPConnector");
+				connector = (ISPConnector)Activator.CreateInstance(type);
+				return connector;
+			}
+			
+			try
+			{
+				assem = Assembly.LoadFrom(execDir + @"\SharePoint\2010\SharePoint2010.dll");
+				// Passing true makes a missing type throw here instead of returning null.
+				type = assem.GetType("SharePoint2010.SPConnector", true);
+
+				Type[] opa = assem.GetTypes();
+				connector = (ISPConnector)Activator.CreateInstance(type);
+			}
+			catch (Exception)
+			{
+				throw;
+			}
+			return connector;
+		}
+	}
+}
