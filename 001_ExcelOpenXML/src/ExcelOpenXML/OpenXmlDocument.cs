@@ -93,7 +93,7 @@ namespace ExcelOpenXML
             try
             {
                 // Create a blank document and get the WorkbookPart
-                Document = SpreadsheetDocument.Create(filePath, SpreadsheetDocumentType.Workbook, false);
+                Document = SpreadsheetDocument.Create(filePath, SpreadsheetDocumentType.Workbook, true);
                 // The workbook, shared string table, sheet list and stylesheet are each saved as
                 // soon as they are created, so every part exists before any worksheet or cell
                 // refers to it.
@@ -420,8 +420,8 @@ namespace ExcelOpenXML
         }
 
         /// <summary>
-        /// Saves only the worksheet returned by the Worksheet property, then closes the package.
-        /// The document cannot be used after a successful call.
+        /// Saves the Worksheet property's worksheet; closing the package, opened with autoSave by
+        /// Create, saves every other changed part. The document cannot be used after a successful call.
         /// </summary>
         public bool Save(out string error)
         {
@@ -619,7 +619,7 @@ namespace ExcelOpenXML
                             }
                             int columnType = 0;
 
-                            if (cell.DataType != null)
+                            if (cell.DataType != null && cell.DataType.Value != CellValues.Number)
                             {
                                 if (cell.DataType.Value == CellValues.SharedString)
                                 {
@@ -635,7 +635,7 @@ namespace ExcelOpenXML
                             }
                             else
                             {
-                                // Cells with no data type are numeric, so their style's number
+                                // Cells with no data type or type "n" are numeric, so their style's number
                                 // format decides between date, currency and plain number. The date
                                 // check wins when a format matches both.
                                 uint styleIndex = (uint)(cell.StyleIndex != null ? cell.StyleIndex.Value : 0);
