@@ -261,7 +261,7 @@ namespace OpenXmlExcel
 
                 if (BackFill.PatternFill.ForegroundColor != null)
                 {
-                    myCellProperty.BorderColor = new Color() { Rgb = BackFill.PatternFill.ForegroundColor.Rgb };
+                    myCellProperty.CellBackgroundColor = new Color() { Rgb = BackFill.PatternFill.ForegroundColor.Rgb };
                 }
             }
 
@@ -517,7 +517,7 @@ namespace OpenXmlExcel
                 return 0;
 
             // These lookups never append, so a value that is not yet in the stylesheet comes back
-            // as count + 1 (or 0 or null). No existing format can hold that id, so the search
+            // as count + 1 (or the next custom id, 0 or null). No existing format can hold that id, so the search
             // falls through to MakeCellFormat, which appends the pieces.
             UInt32Value NumberFormatId = this.FindNumberFormat(CellProperty, AppendIfNonExist: false);
             UInt32Value FontId = this.FindFontByAttribute(CellProperty, AppendIfNonExist: false);
@@ -804,7 +804,8 @@ namespace OpenXmlExcel
                 return newNumberFormat.NumberFormatId;
             }
 
-            return (UInt32)numberFormats.Count() + (UInt32Value)1;
+            // The next custom id: count + 1 could be a built-in id that a format already uses.
+            return this.iExcelIndex;
         }
 
         /// <summary>
