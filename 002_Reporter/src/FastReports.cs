@@ -10,12 +10,10 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Collections;
 using System.Windows.Forms;
 using System.Diagnostics;
-using FastReport.TypeEditors;
 using FastReport;
 using FastReport.Export.Pdf;
 using System.Drawing;
 using FastReport.Export.OoXML;
-using FastReport.Export.Dbf;
 using System.Runtime.Remoting.Lifetime;
 
 
@@ -61,6 +59,7 @@ namespace Reporter
                 if (_report == null)
                 {
                     _report = new FastReport.Report();
+                    _sTemplateFile = "";
                 }
                 // Loading the same path again is skipped, so a template file edited on disk since
                 // the last load is not reread.
@@ -395,6 +394,7 @@ namespace Reporter
         float _fOldTopMargin;
         float _fOldRightMargin;
         float _fOldBottomMargin;
+        bool _bMarginsSaved;
 
         void SetMargins()
         {
@@ -463,6 +463,7 @@ namespace Reporter
                         _fOldTopMargin = p.TopMargin;
                         _fOldRightMargin = p.RightMargin;
                         _fOldBottomMargin = p.BottomMargin;
+                        _bMarginsSaved = true;
 
                         
 
@@ -476,11 +477,14 @@ namespace Reporter
             }      
         }
         /// <summary>
-        /// This restores whatever SetMargins last saved. If SetMargins changed nothing, the saved
-        /// fields can still be zero and pages would get zero margins.
+        /// This restores whatever SetMargins last saved. If SetMargins changed nothing, the pages
+        /// keep the template's own margins.
         /// </summary>
         void RestoreMargins()
         {
+            if (!_bMarginsSaved)
+                return;
+            _bMarginsSaved = false;
             PageCollection arPages = _report.Pages;
             foreach (ReportPage p in arPages)
             {
