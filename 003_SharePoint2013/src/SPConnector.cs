@@ -117,14 +117,15 @@ namespace SharePoint2013
         }
 
         /// <summary>
-        /// Connects without setting credentials. Clears _office365 and _siteURL so values from an
-        /// earlier connection are not reused.
+        /// Connects without setting credentials. Clears _office365, _siteURL and _userLogin so values
+        /// from an earlier connection are not reused.
         /// </summary>
         public bool Init(string strServerUrl, bool skyDrivePro)
         {
             _skyDrivePro = skyDrivePro;
             _office365 = false;
             _siteURL = null;
+            _userLogin = null;
             _serverUrl = strServerUrl;
             try
             {
@@ -145,6 +146,7 @@ namespace SharePoint2013
             _skyDrivePro = skyDrivePro;
             _office365 = false;
             _siteURL = null;
+            _userLogin = null;
             _serverUrl = strServerUrl;
 
             try

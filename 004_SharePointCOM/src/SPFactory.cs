@@ -26,16 +26,15 @@ namespace SharePointCOM
 			Type type = null;
 
 			OperatingSystem osInfo = System.Environment.OSVersion;
-			// Major 6 with minor 1 or higher is treated as the newer platform; note that major 10
-			// with minor 0 fails this test and falls through to the other branch.
-			bool isWin7 = osInfo.Version.Major >= 6 && osInfo.Version.Minor >= 1;
+			// Version 6.1 or higher (major 10 with minor 0 too) is treated as the newer platform.
+			bool isWin7 = osInfo.Version >= new Version(6, 1);
 			
 			string execDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			if (isWin7)
 			{
 				// Paths are relative to this assembly's location, so both connector assemblies
 				// must be deployed beside it.
-				assem = Assembly.LoadFrom(execDir + @"\SharePoint\2013\SharePoint2013.dll");
+				assem = Assembly.LoadFrom(Path.Combine(execDir, "SharePoint", "2013", "SharePoint2013.dll"));
 				type = assem.GetType("SharePoint2013.SPConnector");
 				connector = (ISPConnector)Activator.CreateInstance(type);
 				return connector;
