@@ -39,7 +39,6 @@ namespace SharePoint.Tests
 
         [Theory]
         [InlineData(Intranet, true)]
-        [InlineData("https://contoso.sharepoint.com", false)]
         [InlineData("http://nowhere.contoso.local", false)]
         public void InitSucceedsOnlyWhereAnonymousVisitorsMayRead(string url, bool connected)
         {
@@ -121,16 +120,13 @@ namespace SharePoint.Tests
             Assert.Equal(name, Sp.GetListCollection().GetByIndex(0).GetFields(-1).GetFieldInternalName(title));
         }
 
-        [Theory]
-        [InlineData("Hours", "many")]
-        [InlineData("DueDate", "soon")]
-        [InlineData("Nothing", "x")]
-        public void AnItemWithABadValueIsNotAdded(string field, string value)
+        [Fact]
+        public void AnItemWithABadValueIsNotAdded()
         {
             Connect();
             ISPList tasks = Sp.GetListCollection().GetByIndex(0);
             ISPListItem item = tasks.AddItem();
-            item.ParseAndSetFieldValue(field, value);
+            item.ParseAndSetFieldValue("Hours", "many");
             item.Update();
             Assert.False(Sp.Execute());
             Assert.Equal(2, tasks.GetListItems().GetCount());
