@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml.Packaging;
+using Xl = DocumentFormat.OpenXml.Spreadsheet;
 using ReporterExample;
 using Xunit;
 
@@ -213,6 +214,51 @@ namespace Reporter.Tests
             File.WriteAllText(Out("plain.frx"), "<Report><Dictionary>" + parameters + "</Dictionary></Report>");
             Assert.True(_r.LoadTemplate(Out("plain.frx")));
             Assert.Equal(count, _r.GetTemlateParameters()?.Length);
+        }
+
+        // A Cyrillic name with an amount that prints with a group separator.
+        const string Russian = "<Data><_Employees><Name>Лебедев Олег</Name><Position>Инженер</Position><Salary>1250.75</Salary></_Employees></Data>";
+
+        [Fact]
+        public void ExportToPDF_CyrillicText()
+        {
+            Assert.True(_r.LoadTemplate(_template));
+            Assert.True(_r.Generate(Data(Russian)), _r.GetLastError());
+            Assert.True(_r.ExportToPDF(Out("report.pdf")));
+            string pdf = File.ReadAllText(Out("report.pdf"), Encoding.GetEncoding(1251));
+            Assert.Contains("(Лебедев Олег) Tj", pdf);
+            Assert.Contains("(Printed for Example Ltd) Tj", pdf);
+            // Л (203), Ё (168) and ё (184) are named for the reader in each font's encoding, and Л takes room.
+            Assert.Matches(@"/Differences \[168 /afii10023 184 /afii10071 192 (/afii\d+ ){11}/afii10029 ", pdf);
+            Assert.Matches(@"/FirstChar 32 /LastChar 255 /Widths \[(\d+ ){171}[1-9]", pdf);
+        }
+
+        [Fact]
+        public void Generate_MissingAndEmptyNumbers_PrintEmpty()
+        {
+            Assert.True(_r.LoadTemplate(_template));
+            // A row without the amount and a row with an empty one.
+            Assert.True(_r.Generate(Data("<Data><_Employees><Name>Ёлкина Анна</Name></_Employees><_Employees><Name>Жуков Иван</Name><Salary/></_Employees></Data>")), _r.GetLastError());
+            Assert.True(_r.ExportToExcel(Out("report.xlsx")));
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out("report.xlsx"), false))
+            {
+                var rows = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Xl.Row>().ToList();
+                Assert.Equal(new[] { "Ёлкина Анна", "", "" }, rows[rows.Count - 2].Elements<Xl.Cell>().Select(c => c.InnerText));
+                Assert.Equal(new[] { "Жуков Иван", "", "" }, rows[rows.Count - 1].Elements<Xl.Cell>().Select(c => c.InnerText));
+            }
+        }
+
+        [Fact]
+        public void ExportToExcel_FormattedAmountIsNumber()
+        {
+            Assert.True(_r.LoadTemplate(_template));
+            Assert.True(_r.Generate(Data(Russian)), _r.GetLastError());
+            Assert.True(_r.ExportToExcel(Out("report.xlsx")));
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out("report.xlsx"), false))
+            {
+                var cells = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Xl.Cell>();
+                Assert.Contains(cells, c => c.DataType == null && c.CellValue.Text == "1250.75");
+            }
         }
 
         // Bad XML fails in reading; a value the column's type cannot take fails in preparing.

@@ -48,7 +48,8 @@ namespace FastReport.Data
             _row++;
         }
 
-        // The current row's value of the column, converted to the column's data type.
+        // The current row's value of the column, converted to the column's data type; null for a
+        // missing or empty value.
         public object this[Column column]
         {
             get
@@ -56,7 +57,7 @@ namespace FastReport.Data
                 if (!HasMoreRows || !Table.Columns.Contains(column.Name))
                     return null;
                 object value = Table.Rows[_row][column.Name];
-                return value is DBNull ? null : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);
+                return value is DBNull || "".Equals(value) ? null : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);
             }
         }
 
@@ -64,7 +65,7 @@ namespace FastReport.Data
         {
             object value = this[column];
             string format = column.Format == ColumnFormat.Currency ? "C" : column.Format == ColumnFormat.Number ? "N" : value is DateTime ? "d" : null;
-            return format != null ? ((IFormattable)value).ToString(format, null) : Convert.ToString(value);
+            return format != null && value != null ? ((IFormattable)value).ToString(format, null) : Convert.ToString(value);
         }
     }
 

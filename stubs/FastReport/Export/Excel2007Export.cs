@@ -1,6 +1,7 @@
 // Stand-in for the FastReport .NET engine's Excel 2007 export: an .xlsx written through
 // DocumentFormat.OpenXml, one sheet row for each line of text objects of the prepared pages, a
-// numeric text as a number cell; with PageBreaks, a row break where each page starts.
+// numeric text (a number or amount as the current culture prints it) as a number cell; with
+// PageBreaks, a row break where each page starts.
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -35,7 +36,7 @@ namespace FastReport.Export.OoXML
                         foreach (TextObject t in line.OrderBy(t => t.Left))
                         {
                             double number;
-                            row.AppendChild(double.TryParse(t.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
+                            row.AppendChild(double.TryParse(t.Text, NumberStyles.Any, CultureInfo.CurrentCulture, out number)
                                 ? new Cell { CellValue = new CellValue(number.ToString(CultureInfo.InvariantCulture)) }
                                 : new Cell { DataType = CellValues.InlineString, InlineString = new InlineString(new Text(t.Text ?? "")) });
                         }

@@ -1,8 +1,12 @@
 // Stand-in for the FastReport .NET engine's PDF export: a plain text PDF built by hand, one page
-// for each prepared page, the text in the standard Helvetica fonts.
+// for each prepared page, the text in the standard Helvetica fonts, in code page 1251 with the
+// Cyrillic letters named in each font's encoding.
+using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace FastReport.Export.Pdf
@@ -12,8 +16,14 @@ namespace FastReport.Export.Pdf
         internal override void Export(Report report, Stream stream)
         {
             List<string> objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", null };
-            foreach (string font in new[] { "Helvetica", "Helvetica-Bold", "Helvetica-Oblique", "Helvetica-BoldOblique" })
-                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /" + font + " /Encoding /WinAnsiEncoding >>");
+            // Adobe's glyph names: Ё, ё, then А-Я and а-я (afii10017-10049 and afii10065-10097, Ё and ё skipped).
+            StringBuilder cyrillic = new StringBuilder("168 /afii10023 184 /afii10071 192");
+            for (int i = 0; i < 64; i++)
+                cyrillic.Append(" /afii").Append((i < 32 ? 10017 : 10033) + i + (i % 32 >= 6 ? 1 : 0));
+            string[] fonts = { "Helvetica", "Helvetica-Bold", "Helvetica-Oblique", "Helvetica-BoldOblique" };
+            for (int style = 0; style < fonts.Length; style++)
+                objects.Add("<< /Type /Font /Subtype /Type1 /BaseFont /" + fonts[style] + " /FirstChar 32 /LastChar 255 /Widths [" + Widths((FontStyle)style) +
+                    "] /Encoding << /Type /Encoding /BaseEncoding /WinAnsiEncoding /Differences [" + cyrillic + "] >> >>");
             StringBuilder kids = new StringBuilder();
             foreach (ReportPage page in report.PreparedPages)
             {
@@ -33,7 +43,7 @@ namespace FastReport.Export.Pdf
             }
             objects[1] = "<< /Type /Pages /Kids [" + kids + "] /Count " + report.PreparedPages.Count + " >>";
 
-            // Windows-1252 writes one byte for each character, so string lengths are byte offsets.
+            // Windows-1251 writes one byte for each character, so string lengths are byte offsets.
             StringBuilder pdf = new StringBuilder("%PDF-1.4\n");
             List<int> offsets = new List<int>();
             for (int i = 0; i < objects.Count; i++)
@@ -46,8 +56,23 @@ namespace FastReport.Export.Pdf
             foreach (int offset in offsets)
                 pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
             pdf.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-            byte[] bytes = Encoding.GetEncoding(1252).GetBytes(pdf.ToString());
+            byte[] bytes = Encoding.GetEncoding(1251).GetBytes(pdf.ToString());
             stream.Write(bytes, 0, bytes.Length);
+        }
+
+        // The widths of codes 32-255 in thousandths of the font size, measured in the system's Arial
+        // (or its substitute): the standard fonts' own metrics have none for the Cyrillic letters.
+        static string Widths(FontStyle style)
+        {
+            using (Bitmap bitmap = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            using (Font font = new Font("Arial", 1000, style, GraphicsUnit.Pixel))
+            using (StringFormat format = new StringFormat(StringFormat.GenericTypographic))
+            {
+                format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+                return string.Join(" ", Enumerable.Range(32, 224).Select(c =>
+                    Math.Round(g.MeasureString(Encoding.GetEncoding(1251).GetString(new[] { (byte)c }), font, PointF.Empty, format).Width)));
+            }
         }
     }
 }
