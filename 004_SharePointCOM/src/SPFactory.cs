@@ -26,8 +26,9 @@ namespace SharePointCOM
 			Type type = null;
 
 			OperatingSystem osInfo = System.Environment.OSVersion;
-			// Version 6.1 or higher (major 10 with minor 0 too) is treated as the newer platform.
-			bool isWin7 = osInfo.Version >= new Version(6, 1);
+			// Only Windows older than 6.1 is the older platform; any other system (Mono on Linux
+			// gives the kernel's version) takes the newer one.
+			bool isWin7 = osInfo.Platform != PlatformID.Win32NT || osInfo.Version >= new Version(6, 1);
 			
 			string execDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			if (isWin7)

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using SharePointCOM;
@@ -20,6 +21,27 @@ namespace SharePoint.Tests
             Assert.Equal(Intranet, Sp.GetSiteURL());
             Assert.Equal(@"CONTOSO\alice", Sp.GetCurrentUserLogin());
             Assert.False(Sp.IsOffice365());
+        }
+
+        // A COM client that registers SharePointCOM.dll from its build output (here a copy of that
+        // folder, with the client beside it) gets the connector laid out there.
+        [Fact]
+        public void Job11_ConnectThroughSharePointCOMOutput()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string client = Path.Combine(Work, "client");
+            Copy(Path.Combine(bin, "..", "..", "..", "..", "..", "004_SharePointCOM", "src", "bin", Path.GetFileName(Path.GetDirectoryName(bin)), Path.GetFileName(bin)), client);
+            File.Copy(typeof(ComClient).Assembly.Location, Path.Combine(client, "SharePoint.Tests.dll"));
+            AppDomain domain = AppDomain.CreateDomain("COM client", null, new AppDomainSetup { ApplicationBase = client });
+            try
+            {
+                ComClient com = (ComClient)domain.CreateInstanceAndUnwrap(typeof(ComClient).Assembly.FullName, typeof(ComClient).FullName);
+                Assert.Equal(Path.Combine(client, "SharePointCOM.dll") + ": intranet", com.Connect(Intranet));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]
@@ -124,6 +146,17 @@ namespace SharePoint.Tests
             ISPGroup members = Sp.GetGroupCollection().GetByIndex(1);
             Assert.Equal("Intranet Members", members.GetTitle());
             Assert.Equal(3, members.GetChilds().GetCount());
+        }
+    }
+
+    // The COM client, in a domain of its own.
+    public class ComClient : MarshalByRefObject
+    {
+        public string Connect(string url)
+        {
+            string error;
+            ISPConnector sp = new SPFactory().GetISPConnector();
+            return typeof(SPFactory).Assembly.Location + ": " + (sp.Init_2(url, @"CONTOSO\alice", "Alice-2013", false, out error) ? sp.GetConnectionName() : error);
         }
     }
 }

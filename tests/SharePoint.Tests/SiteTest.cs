@@ -50,7 +50,7 @@ namespace SharePoint.Tests
             Directory.Delete(Work, true);
         }
 
-        static void Copy(string from, string to)
+        protected static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string dir in Directory.GetDirectories(from))
