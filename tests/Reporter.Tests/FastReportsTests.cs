@@ -49,6 +49,13 @@ namespace Reporter.Tests
             return File.ReadAllText(path, Encoding.GetEncoding(28591));
         }
 
+        // The report's sheet in an exported .xlsx.
+        Xl.Worksheet Sheet(string name)
+        {
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out(name), false))
+                return (Xl.Worksheet)doc.WorkbookPart.WorksheetParts.Single().Worksheet.CloneNode(true);
+        }
+
         string Html()
         {
             string html;
@@ -94,8 +101,7 @@ namespace Reporter.Tests
             Assert.DoesNotContain("id=\"page2\"", Html());
 
             Assert.True(_r.ExportToExcel(Out("report.xlsx")));
-            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out("report.xlsx"), false))
-                Assert.Contains("Luis Garcia", doc.WorkbookPart.WorksheetParts.Single().Worksheet.InnerText);
+            Assert.Contains("Luis Garcia", Sheet("report.xlsx").InnerText);
 
             Assert.True(_r.ExportToPDF(Out("report.pdf")));
             string pdf = Latin1(Out("report.pdf"));
@@ -240,12 +246,9 @@ namespace Reporter.Tests
             // A row without the amount and a row with an empty one.
             Assert.True(_r.Generate(Data("<Data><_Employees><Name>Ёлкина Анна</Name></_Employees><_Employees><Name>Жуков Иван</Name><Salary/></_Employees></Data>")), _r.GetLastError());
             Assert.True(_r.ExportToExcel(Out("report.xlsx")));
-            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out("report.xlsx"), false))
-            {
-                var rows = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Xl.Row>().ToList();
-                Assert.Equal(new[] { "Ёлкина Анна", "", "" }, rows[rows.Count - 2].Elements<Xl.Cell>().Select(c => c.InnerText));
-                Assert.Equal(new[] { "Жуков Иван", "", "" }, rows[rows.Count - 1].Elements<Xl.Cell>().Select(c => c.InnerText));
-            }
+            var rows = Sheet("report.xlsx").Descendants<Xl.Row>().ToList();
+            Assert.Equal(new[] { "Ёлкина Анна", "", "" }, rows[rows.Count - 2].Elements<Xl.Cell>().Select(c => c.InnerText));
+            Assert.Equal(new[] { "Жуков Иван", "", "" }, rows[rows.Count - 1].Elements<Xl.Cell>().Select(c => c.InnerText));
         }
 
         [Fact]
@@ -254,11 +257,7 @@ namespace Reporter.Tests
             Assert.True(_r.LoadTemplate(_template));
             Assert.True(_r.Generate(Data(Russian)), _r.GetLastError());
             Assert.True(_r.ExportToExcel(Out("report.xlsx")));
-            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(Out("report.xlsx"), false))
-            {
-                var cells = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Xl.Cell>();
-                Assert.Contains(cells, c => c.DataType == null && c.CellValue.Text == "1250.75");
-            }
+            Assert.Contains(Sheet("report.xlsx").Descendants<Xl.Cell>(), c => c.DataType == null && c.CellValue.Text == "1250.75");
         }
 
         // Bad XML fails in reading; a value the column's type cannot take fails in preparing.

@@ -13,6 +13,9 @@ namespace FastReport.Export.Pdf
 {
     public class PDFExport : ExportBase
     {
+        // Windows-1251 writes one byte for each character, so string lengths are byte offsets.
+        static readonly Encoding CodePage = Encoding.GetEncoding(1251);
+
         internal override void Export(Report report, Stream stream)
         {
             List<string> objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", null };
@@ -43,7 +46,6 @@ namespace FastReport.Export.Pdf
             }
             objects[1] = "<< /Type /Pages /Kids [" + kids + "] /Count " + report.PreparedPages.Count + " >>";
 
-            // Windows-1251 writes one byte for each character, so string lengths are byte offsets.
             StringBuilder pdf = new StringBuilder("%PDF-1.4\n");
             List<int> offsets = new List<int>();
             for (int i = 0; i < objects.Count; i++)
@@ -56,7 +58,7 @@ namespace FastReport.Export.Pdf
             foreach (int offset in offsets)
                 pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
             pdf.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
-            byte[] bytes = Encoding.GetEncoding(1251).GetBytes(pdf.ToString());
+            byte[] bytes = CodePage.GetBytes(pdf.ToString());
             stream.Write(bytes, 0, bytes.Length);
         }
 
@@ -71,7 +73,7 @@ namespace FastReport.Export.Pdf
             {
                 format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
                 return string.Join(" ", Enumerable.Range(32, 224).Select(c =>
-                    Math.Round(g.MeasureString(Encoding.GetEncoding(1251).GetString(new[] { (byte)c }), font, PointF.Empty, format).Width)));
+                    Math.Round(g.MeasureString(CodePage.GetString(new[] { (byte)c }), font, PointF.Empty, format).Width)));
             }
         }
     }
