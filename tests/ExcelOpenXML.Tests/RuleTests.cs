@@ -21,6 +21,23 @@ namespace ExcelOpenXML.Tests
             Assert.Equal(types, string.Join(",", all.Select(c => c.GetColumnType())));
         }
 
+        [Fact]
+        public void BlankFirstDataCellLeavesTheColumnTypeToLaterRows()
+        {
+            IOpenXmlColumnList columns = WriteAndOpen(sheet =>
+            {
+                IOpenXmlRow header = sheet.AddRow();
+                header.AddNewCell().SetStringValue("Born");
+                header.AddNewCell().SetStringValue("Name");
+                sheet.AddRow().AddCell("B").SetStringValue("Ann");
+                IOpenXmlRow row = sheet.AddRow();
+                row.AddNewCell().SetDateValue(31120);
+                row.AddNewCell().SetStringValue("Bob");
+            }).GetColumnInfo(true);
+
+            Assert.Equal(3, columns.GetByIndex(0).GetColumnType());
+        }
+
         [Theory]
         [InlineData(0u, false, false)]
         [InlineData(1u, true, false)]

@@ -92,6 +92,52 @@ namespace TestAppClient.Tests
             Assert.Equal(variants.Length, styles.Distinct().Count());
         }
 
+        [Fact]
+        public void OnePropertyServesANumberThenADate()
+        {
+            var cp = Styled();
+            ws.InsertCellInWorksheet("A1", 3.5, cp);
+            ws.InsertCellInWorksheet("B1", new DateTime(2023, 5, 17), cp);
+
+            Assert.Equal(14u, ws.GetCellProperty(ws.GetCell("B1")).NumberFormatId.Value);
+        }
+
+        [Fact]
+        public void CustomFormatsOfTwoSheetsKeepTheirOwnCodes()
+        {
+            ws.InsertCellInWorksheet("A1", 1.5, new CellProperty { NumberFormatId = 2, CustomNumberFormat = "0.000" });
+            var second = book.CreateExcelWorksheet("second");
+            second.InsertCellInWorksheet("A1", 1.5, new CellProperty { NumberFormatId = 2, CustomNumberFormat = "0.0" });
+
+            Assert.Equal("0.0", second.GetCellProperty(second.GetCell("A1")).CustomNumberFormat);
+        }
+
+        [Fact]
+        public void CellsAndRowsWrittenOutOfOrderAreStoredInOrder()
+        {
+            ws.InsertCellInWorksheet(5, 3, "C5", null);
+            ws.InsertCellInWorksheet(5, 2, "B5", null);
+            ws.InsertCellInWorksheet(3, 1, "A3", null);
+
+            book.Save();
+            book.Close();
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                Assert.Equal(new[] { "A3", "B5", "C5" }, doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Select(c => c.CellReference.Value));
+            }
+        }
+
+        [Fact]
+        public void NewTextReplacesTheOldAndNullMakesAnEmptyCell()
+        {
+            ws.InsertCellInWorksheet("A1", "old", null);
+            ws.InsertCellInWorksheet("A1", "new", null);
+            ws.InsertCellInWorksheet("B1", null, null);
+
+            Assert.Equal("new", ws.GetCell("A1").CellValue.Text);
+            Assert.NotNull(ws.GetCell("B1"));
+        }
+
         [Theory]
         [InlineData(52, "AZ1")]
         [InlineData(53, "BA1")]

@@ -34,8 +34,8 @@ namespace ExcelOpenXML
         public string SheetName { get; set; }
         /// <summary>
         /// Opens the file read-only and caches the style data that IsDate and IsCurrency need.
-        /// Returns false with the exception message in error when anything fails, including a
-        /// workbook with no styles part.
+        /// Returns false with the exception message in error, and the package closed, when anything
+        /// fails, including a workbook with no styles part.
         /// </summary>
         public bool Open(string filePath, out string error)
         {
@@ -80,13 +80,14 @@ namespace ExcelOpenXML
             catch (Exception e)
             {
                 error = e.Message;
+                Document?.Close();
                 return false;
             }
         }
 
         /// <summary>
-        /// Builds a new, empty workbook. Returns false on any failure and leaves Document set to
-        /// whatever was created before the failure.
+        /// Builds a new, empty workbook. Returns false on any failure and closes whatever was
+        /// created before the failure.
         /// </summary>
         public bool Create(string filePath)
         {
@@ -133,6 +134,7 @@ namespace ExcelOpenXML
             }
             catch (Exception)
             {
+                Document?.Close();
                 return false;
             }
         }
@@ -421,7 +423,8 @@ namespace ExcelOpenXML
 
         /// <summary>
         /// Saves the Worksheet property's worksheet; closing the package, opened with autoSave by
-        /// Create, saves every other changed part. The document cannot be used after a successful call.
+        /// Create, saves every other changed part. The package is closed even when the save fails,
+        /// so the document cannot be used after the call.
         /// </summary>
         public bool Save(out string error)
         {
@@ -429,8 +432,14 @@ namespace ExcelOpenXML
 
             try
             {
-                Worksheet.Save();
-                Document.Close();
+                try
+                {
+                    Worksheet.Save();
+                }
+                finally
+                {
+                    Document.Close();
+                }
             }
             catch (Exception e)
             {
@@ -640,7 +649,13 @@ namespace ExcelOpenXML
                                 // check wins when a format matches both.
                                 uint styleIndex = (uint)(cell.StyleIndex != null ? cell.StyleIndex.Value : 0);
 
-                                if (IsDate(styleIndex))
+                                // A blank cell, such as the one that stands for a missing cell,
+                                // leaves the type open (-1) for the next row to set.
+                                if (text.Length == 0)
+                                {
+                                    columnType = -1;
+                                }
+                                else if (IsDate(styleIndex))
                                 {
                                     columnType = 3;
                                 }
@@ -687,7 +702,7 @@ namespace ExcelOpenXML
                                     {
                                         columnTypes[i] = columnType;
                                     }
-                                    else if (columnType == 0 && text.Length > 0)
+                                    else if (columnType == 0 && text.Length > 0 || type == -1)
                                     {
                                         columnTypes[i] = columnType;
                                     }
@@ -711,7 +726,8 @@ namespace ExcelOpenXML
                 for (int col = 0; col < columnNames.Count; col++)
                 {
                     string name = (string)columnNames[col];
-                    int type = (int)columnTypes[col];
+                    // A column with nothing but blank cells counts as a number.
+                    int type = (int)columnTypes[col] == -1 ? 2 : (int)columnTypes[col];
 
                     OpenXmlColumn openXmlColumn = new OpenXmlColumn(name, type);
                     list.AddColumn(openXmlColumn);
@@ -791,7 +807,7 @@ namespace ExcelOpenXML
             // Find the sheet with the supplied name, and then use that 
             // Sheet object to retrieve a reference to the appropriate worksheet.
             string rID = GetSheetID(SheetName);
-            var wsPart = (WorksheetPart)wbPart.GetPartById(rID);
+            var wsPart = rID.Length > 0 ? (WorksheetPart)wbPart.GetPartById(rID) : null;
             if (wsPart != null)
             {
                 Worksheet theWorksheet = wsPart.Worksheet;

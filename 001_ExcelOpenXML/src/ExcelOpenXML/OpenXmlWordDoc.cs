@@ -99,10 +99,9 @@ namespace ExcelOpenXML
                     {
                         foreach (var r in fi.Elements<Run>())
                         {
-                            // First() throws on a run with no Text. The catch then makes Open
-                            // return false.
-                            var t = r.Elements<Text>().First();
-                            if (t.Text == "«Generate_Date»")
+                            // A run with no Text, such as one that only holds formatting, is skipped.
+                            var t = r.Elements<Text>().FirstOrDefault();
+                            if (t != null && t.Text == "«Generate_Date»")
                             {
                                 var generateTime = DateTime.Now;
                                 // Uses the current culture's short date format.

@@ -22,8 +22,8 @@ namespace OpenXmlExcel
 
         /// <summary>
         /// Ids for custom number formats start at 164 because lower ids are the built-in formats.
-        /// Each call to CreateCustomNumberFormat takes the next id. The counter belongs to this
-        /// instance and is not read back from the stylesheet.
+        /// Each call to CreateCustomNumberFormat takes the next id. FindNumberFormat moves the
+        /// counter past every id already in the stylesheet, which all worksheets of the workbook share.
         /// </summary>
         uint iExcelIndex = 164;
 
@@ -112,12 +112,12 @@ namespace OpenXmlExcel
             string mergesref = ExcelWorkSheet.GetCellRef(r1, c1) + ":" + ExcelWorkSheet.GetCellRef(r2, c2);
 
             MergeCells mergeCells = this.ws.GetFirstChild<MergeCells>();
-            // The first merge creates the mergeCells element at the end of the worksheet.
+            // The first merge creates the mergeCells element where the schema places it.
             if (mergeCells == null)
             {
                 MergeCells newMergeCells = new MergeCells();
                 newMergeCells.Append(new MergeCell() { Reference = mergesref });
-                this.ws.Append(newMergeCells);
+                this.ws.AddChild(newMergeCells);
                 return;
             }
 
@@ -161,14 +161,16 @@ namespace OpenXmlExcel
             if (cp == null)
                 cp = new CellProperty();
 
+            // Built-in number format 2 is used for doubles unless the caller chose a format. The
+            // caller's CellProperty gets its own format back afterwards.
+            UInt32Value callerFormatId = cp.NumberFormatId;
             if (cp.NumberFormatId == null)
             {
-                // Built-in number format 2 is used for doubles unless the caller chose a format.
-                // The caller's CellProperty object is changed.
                 cp.NumberFormatId = 2;
             }
 
             cell.StyleIndex = CheckStyle(cp, true);
+            cp.NumberFormatId = callerFormatId;
 
             cell.DataType = new EnumValue<CellValues>(CellValues.Number);
             cell.CellReference = address;
@@ -189,12 +191,14 @@ namespace OpenXmlExcel
             if (cp == null)
                 cp = new CellProperty();
 
+            UInt32Value callerFormatId = cp.NumberFormatId;
             if (cp.NumberFormatId == null)
             {
                 cp.NumberFormatId = 1;
             }
 
             cell.StyleIndex = this.CheckStyle(cp, true);
+            cp.NumberFormatId = callerFormatId;
 
             cell.DataType = new EnumValue<CellValues>(CellValues.Number);
             cell.CellReference = address;
@@ -218,6 +222,7 @@ namespace OpenXmlExcel
             if (cp == null)
                 cp = new CellProperty();
 
+            UInt32Value callerFormatId = cp.NumberFormatId;
             if (cp.NumberFormatId == null)
             {
                 // Built-in format 14 is used unless the caller chose a format.
@@ -225,6 +230,7 @@ namespace OpenXmlExcel
             }
 
             cell.StyleIndex = this.CheckStyle(cp, true);
+            cp.NumberFormatId = callerFormatId;
 
             cell.CellReference = address;
             // A date is stored as an OLE Automation serial number. The en-US culture forces a '.'
@@ -306,9 +312,10 @@ namespace OpenXmlExcel
             SheetData SheetData = this.ws.GetFirstChild<SheetData>();
             UInt32 rowIndex = this.GetRowIndex(addressName);
 
-            Row row = this.GetRow(SheetData, rowIndex);
+            // Reading adds no row: a missing row has no cell.
+            Row row = SheetData.Elements<Row>().Where(r => r.RowIndex == rowIndex).FirstOrDefault();
 
-            Cell CurCell = row.Elements<Cell>().Where(c => c.CellReference.Value == addressName).FirstOrDefault();
+            Cell CurCell = row?.Elements<Cell>().Where(c => c.CellReference.Value == addressName).FirstOrDefault();
             if (CurCell != null)
             {
                 var cell = (Cell)CurCell.Clone();
@@ -397,13 +404,19 @@ namespace OpenXmlExcel
             Cell refCell = null;
             refCell = row.Elements<Cell>().Where(c => c.CellReference.Value == addressName).FirstOrDefault();
 
-            // An existing cell keeps its style and data type; only the value text is replaced. A
-            // null value leaves the cell unchanged.
+            // An existing cell keeps its style; only the value text is replaced, and new text is
+            // stored in the value itself, not in a shared or inline string. A null value leaves
+            // the cell unchanged.
             if (refCell != null)
             {
                 if (value != null)
                 {
                     refCell.CellValue = new DocumentFormat.OpenXml.Spreadsheet.CellValue(value.ToString());
+                    if (value is string)
+                    {
+                        refCell.InlineString = null;
+                        refCell.DataType = CellValues.String;
+                    }
                 }
                 cell = refCell;
 
@@ -425,25 +438,27 @@ namespace OpenXmlExcel
         private Cell CreateCell(Row row, string address, Object value, CellProperty cp = null)
         {
             Cell newCell = null;
-            Cell refCell = null;
+            // The first cell of a later column: same row number, so a longer or greater reference.
+            Cell refCell = row.Elements<Cell>().FirstOrDefault(c => c.CellReference.Value.Length > address.Length
+                || c.CellReference.Value.Length == address.Length && string.CompareOrdinal(c.CellReference.Value, address) > 0);
 
-            if (value.GetType() == typeof(string))
+            if (value?.GetType() == typeof(string))
             {
                 newCell = CreateTextCell((string)value, address, cp);
             }
 
-            if (value.GetType() == typeof(double) || value.GetType() == typeof(decimal))
+            if (value?.GetType() == typeof(double) || value?.GetType() == typeof(decimal))
             {
                 newCell = CreateNumberCell(Convert.ToDouble(value), address, cp);
             }
 
-            if (value.GetType() == typeof(int) || value.GetType() == typeof(uint))
+            if (value?.GetType() == typeof(int) || value?.GetType() == typeof(uint))
             {
                 // A uint above int.MaxValue makes Convert.ToInt32 throw an OverflowException.
                 newCell = CreateIntCell(Convert.ToInt32(value), address, cp);
             }
 
-            if (value.GetType() == typeof(DateTime))
+            if (value?.GetType() == typeof(DateTime))
             {
                 newCell = this.CreateDateCell((DateTime)value, address, cp);
             }
@@ -454,8 +469,7 @@ namespace OpenXmlExcel
                 newCell.CellReference = address;
             }
 
-            // refCell is always null, so the new cell is added at the end of the row, after any
-            // existing cells.
+            // Without a later cell, refCell is null and the new cell ends the row.
             row.InsertBefore(newCell, refCell);
             return newCell;
         }
@@ -474,7 +488,7 @@ namespace OpenXmlExcel
             {
                 row = new Row();
                 row.RowIndex = rowIndex;
-                wsData.Append(row);
+                wsData.InsertBefore(row, wsData.Elements<Row>().FirstOrDefault(r => r.RowIndex.Value > rowIndex));
             }
 
             return row;
@@ -646,7 +660,8 @@ namespace OpenXmlExcel
                 myFormat.ApplyNumberFormat = true;
             }
 
-            myFormat.Alignment = CellProperty.alignment;
+            // A copy, because the property's alignment may already belong to another format.
+            myFormat.Alignment = (Alignment)CellProperty.alignment?.CloneNode(true);
 
             // A border is attached only when a border color is given; otherwise BorderId stays
             // unset.
@@ -776,6 +791,7 @@ namespace OpenXmlExcel
             }
 
             var numberFormats = this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats.ChildElements.Cast<NumberingFormat>();
+            this.iExcelIndex = Math.Max(this.iExcelIndex, numberFormats.Select(f => f.NumberFormatId.Value + 1).DefaultIfEmpty(0U).Max());
 
             UInt32Value i = 0;
 
