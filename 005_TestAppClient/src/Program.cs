@@ -122,9 +122,9 @@ namespace TestAppClient
             // to DataGet.
             Years years = api.YearsGet(DatasetsID, MeasureID);
 
-            // Only the first Years entry is read, and both bounds must be present before any data
-            // is requested.
-            if (years[0].FromYear == null || years[0].ToYear == null)
+            // Only the first Years entry is read; an empty list, or an entry without both bounds,
+            // means there is no data to request.
+            if (years.Count == 0 || years[0].FromYear == null || years[0].ToYear == null)
             {
                 Console.WriteLine("Ошибка, данных не найдено");
             }
