@@ -44,7 +44,7 @@ namespace SharePoint2013
         }
 
         /// <summary>
-        /// Load errors give an empty list, not null; null only means no web was set.
+        /// Null when no web was set or the folders could not be loaded.
         /// </summary>
         public ISPFolderList GetChildFolders()
         {
@@ -64,6 +64,7 @@ namespace SharePoint2013
                 }
                 catch (Exception)
                 {
+                    return null;
                 }
 
                 return spFolderList;

@@ -27,6 +27,7 @@ namespace SharePoint2013
         bool _skyDrivePro;
         bool _office365;
         string _userLogin = null;
+        string _userName = null;
         string _siteURL = null;
 
         public SPConnector()
@@ -36,24 +37,23 @@ namespace SharePoint2013
 
         public string GetCurrentUser()
         {
-            if (_userLogin == null)
+            if (_userName == null)
             {
                 // get current user login
                 Microsoft.SharePoint.Client.User user = _clientContext.Web.CurrentUser;
                 _clientContext.Load(user);
                 _clientContext.ExecuteQuery();
-                _userLogin = user.Email;
+                _userName = user.Email;
                 // replace all '@' and '.' by '_'
-                _userLogin = _userLogin.Replace('@', '_');
-                _userLogin = _userLogin.Replace('.', '_');
+                _userName = _userName.Replace('@', '_');
+                _userName = _userName.Replace('.', '_');
             }
 
-            return _userLogin;
+            return _userName;
         }
 
         /// <summary>
-        /// Uses the same cache as GetCurrentUser, but fills it with LoginName instead of the
-        /// e-mail.
+        /// Caches LoginName apart from GetCurrentUser's e-mail based name.
         /// </summary>
         public string GetCurrentUserLogin()
         {
@@ -78,8 +78,9 @@ namespace SharePoint2013
             if (_serverUrl != null)
             {
                 int start = _serverUrl.IndexOf("//", StringComparison.Ordinal) + 2;
+                int end = _serverUrl.IndexOfAny(new[] { '.', ':', '/' }, start);
 
-                string siteName = _serverUrl.Substring(start, _serverUrl.IndexOf(".", StringComparison.Ordinal) - start);
+                string siteName = _serverUrl.Substring(start, (end < 0 ? _serverUrl.Length : end) - start);
                 if (_skyDrivePro) siteName += " OneDrive";
                 return siteName;
             }
@@ -117,8 +118,8 @@ namespace SharePoint2013
         }
 
         /// <summary>
-        /// Connects without setting credentials. Clears _office365, _siteURL and _userLogin so values
-        /// from an earlier connection are not reused.
+        /// Connects without setting credentials. Clears _office365, _siteURL, _userLogin and _userName
+        /// so values from an earlier connection are not reused.
         /// </summary>
         public bool Init(string strServerUrl, bool skyDrivePro)
         {
@@ -126,6 +127,7 @@ namespace SharePoint2013
             _office365 = false;
             _siteURL = null;
             _userLogin = null;
+            _userName = null;
             _serverUrl = strServerUrl;
             try
             {
@@ -147,16 +149,17 @@ namespace SharePoint2013
             _office365 = false;
             _siteURL = null;
             _userLogin = null;
+            _userName = null;
             _serverUrl = strServerUrl;
 
             try
             {
                 EAuth eAuth = EAuth.Default;
-                // Without a backslash, domain is the whole name and userName is empty.
+                // Without a backslash, userName is the whole name and domain is empty.
                 string[] tokens = strName.Split('\\');
                 int tokensLen = tokens.GetLength(0);
-                string domain = tokens[0];
-                string userName = tokensLen > 1 ? tokens[1] : "";
+                string domain = tokensLen > 1 ? tokens[0] : "";
+                string userName = tokensLen > 1 ? tokens[1] : tokens[0];
                 // A case-sensitive match on this text alone selects online sign-in.
                 if (strServerUrl.Contains("sharepoint.com"))
                 {
@@ -186,7 +189,7 @@ namespace SharePoint2013
                         strServerUrl += user;
                         // Presets the cache so GetCurrentUser and GetCurrentUserLogin return this
                         // bare name without a server query.
-                        _userLogin = user;
+                        _userLogin = _userName = user;
                     }
                 }
 
@@ -489,6 +492,8 @@ namespace SharePoint2013
             _clientContext.Load(_clientContext.Web);
 
             FolderCollection fc = _clientContext.Web.Folders;
+            _clientContext.Load(fc);
+            _clientContext.ExecuteQuery();
             if( fc != null)
             {
                 foreach (Microsoft.SharePoint.Client.Folder folder in fc)
@@ -514,6 +519,7 @@ namespace SharePoint2013
                 string url = file.GetURL();
                 FileInformation fi = Microsoft.SharePoint.Client.File.OpenBinaryDirect(_clientContext, url);
 
+                using (fi.Stream)
                 using (var fileStream = new FileStream(fullFilePathToSave, FileMode.Create))
                 {
                     int bytesRead;
@@ -547,6 +553,7 @@ namespace SharePoint2013
                 FileInformation fi = Microsoft.SharePoint.Client.File.OpenBinaryDirect(_clientContext, url);
 
 
+                using (fi.Stream)
                 using (var fileStream = new FileStream(fullFilePathToSave, FileMode.Create))
                 {
                     int bytesRead;

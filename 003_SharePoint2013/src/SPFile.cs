@@ -262,8 +262,8 @@ using Microsoft.SharePoint.Client;
         }
 
         /// <summary>
-        /// Recycle is only queued; no ExecuteQuery runs here, so the file moves to the recycle bin
-        /// only when a later query is executed on the same context.
+        /// Moves the file to the recycle bin at once; returns 0 on success, 1 with the message in
+        /// error on failure.
         /// </summary>
         public int Recycle( out string error )
         {
@@ -271,6 +271,7 @@ using Microsoft.SharePoint.Client;
             {
                 error = "";
                 _file.Recycle();
+                _file.Context.ExecuteQuery();
                 return 0;
             }
             catch (Exception ex)

@@ -153,7 +153,7 @@ namespace SharePoint2013
                 FieldCollection fields = this._list.Fields;
                 // The second argument adds the new field to the default view. The addition is
                 // queued until the context next executes.
-                string fieldXml = string.Format("<Field Type='{0}' DisplayName='{1}' Name='{2}' />", type, displayName, name);
+                string fieldXml = string.Format("<Field Type='{0}' DisplayName='{1}' Name='{2}' />", type, System.Security.SecurityElement.Escape(displayName), System.Security.SecurityElement.Escape(name));
                 fields.AddFieldAsXml(fieldXml, true, AddFieldOptions.DefaultValue);
             }
         }

@@ -37,8 +37,8 @@ namespace SharePoint2013
         public ListCollection ListCollection;
 
         /// <summary>
-        /// The new generic list is queued on the collection and cached here. It reaches the server
-        /// only when the context next executes a query.
+        /// The new generic list is queued on the collection and cached here. It reaches the server,
+        /// and is loaded, only when the context next executes a query.
         /// </summary>
         public ISPList CreateList(string name)
         {
@@ -46,6 +46,7 @@ namespace SharePoint2013
             creationInfo.Title = name;
             creationInfo.TemplateType = (int)ListTemplateType.GenericList;
             List createdList = this.ListCollection.Add(creationInfo);
+            this.ListCollection.Context.Load(createdList);
             _list.Add(createdList);
 
             return new SPList(createdList);

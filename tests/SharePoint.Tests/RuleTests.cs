@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using SharePointCOM;
 using Xunit;
 
@@ -15,6 +16,7 @@ namespace SharePoint.Tests
         [InlineData("https://contoso.sharepoint.com", "alice@contoso.com", false, "contoso", "https://contoso.sharepoint.com", true)]
         [InlineData("https://contoso.sharepoint.com", "alice@contoso.com", true, "contoso OneDrive", "https://contoso-my.sharepoint.com", true)]
         [InlineData("http://my.contoso.local", @"CONTOSO\alice", true, "my OneDrive", "http://my.contoso.local", false)]
+        [InlineData(Intranet, "alice@contoso.com", false, "intranet", Intranet, false)]
         public void Init_2ReachesTheSiteItNames(string url, string user, bool personal, string name, string site, bool office365)
         {
             string error;
@@ -55,6 +57,25 @@ namespace SharePoint.Tests
             Assert.Equal("bob_contoso_com", Sp.GetCurrentUser());
             Assert.True(Sp.Init(Intranet, false));
             Assert.ThrowsAny<Exception>(() => Sp.GetCurrentUserLogin());
+        }
+
+        [Fact]
+        public void UserAndLoginComeBackInEitherOrder()
+        {
+            Connect();
+            Assert.Equal("alice_contoso_com", Sp.GetCurrentUser());
+            Assert.Equal(@"CONTOSO\alice", Sp.GetCurrentUserLogin());
+            Connect();
+            Assert.Equal(@"CONTOSO\alice", Sp.GetCurrentUserLogin());
+            Assert.Equal("alice_contoso_com", Sp.GetCurrentUser());
+        }
+
+        [Fact]
+        public void AHostWithoutADotIsNamedInFull()
+        {
+            Copy(Path.Combine(Work, "sites", "intranet.contoso.local"), Path.Combine(Work, "sites", "intranet"));
+            Assert.True(Sp.Init("http://intranet", false));
+            Assert.Equal("intranet", Sp.GetConnectionName());
         }
     }
 
@@ -103,6 +124,15 @@ namespace SharePoint.Tests
             Assert.NotEmpty(error);
             Assert.Equal(2, file.GetFileVersionCollection(out error).GetCount());
         }
+
+        [Fact]
+        public void RecycleMovesTheFileAtOnce()
+        {
+            string error;
+            Connect();
+            Assert.Equal(0, Sp.GetFileByURL(Welcome, out error).Recycle(out error));
+            Assert.False(Sp.DownloadFileByURL(Welcome, Local("d.txt", ""), out error));
+        }
     }
 
     /// <summary>
@@ -131,6 +161,16 @@ namespace SharePoint.Tests
             Assert.False(Sp.Execute());
             Assert.Equal(2, tasks.GetListItems().GetCount());
             Assert.Null(tasks.GetListItems().GetByIndex(2));
+        }
+
+        [Fact]
+        public void AFieldTitleMayHoldAnApostrophe()
+        {
+            Connect();
+            ISPList tasks = Sp.GetListCollection().GetByIndex(0);
+            tasks.AddField("Text", "Owner's Name", "OwnerName");
+            Assert.True(Sp.Execute());
+            Assert.Equal("Owner's Name", tasks.GetFields(0).GetByIndex(3).GetTitle());
         }
     }
 }
