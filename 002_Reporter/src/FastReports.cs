@@ -309,6 +309,7 @@ namespace Reporter
                 // The report is reloaded so the next call starts from the template rather than
                 // from a half-prepared state. UseFileCache is not reset here, unlike the lazy load
                 // paths.
+                _report.Dispose();
                 _report = new FastReport.Report();
                 _report.Load(_sTemplateFile);
                 return false;
@@ -367,10 +368,14 @@ namespace Reporter
                 switch (nPlainType)
                 {
                     case 4:
+                    if (HeaderFont != null)
+                        HeaderFont.Dispose();
                     HeaderFont = new Font(sFontName, (float)nFontSize, fs);
                     HeaderColor = Color.FromArgb(nRed, nGreen, nBlue);
                     break;
                     case 5:
+                    if (FooterFont != null)
+                        FooterFont.Dispose();
                     FooterFont = new Font(sFontName, (float)nFontSize, fs);
                     FooterColor = Color.FromArgb(nRed, nGreen, nBlue);
                     break;
@@ -390,10 +395,10 @@ namespace Reporter
 
 
 
-        float _fOldLeftMargin;
-        float _fOldTopMargin;
-        float _fOldRightMargin;
-        float _fOldBottomMargin;
+        List<float> _fOldLeftMargin = new List<float>();
+        List<float> _fOldTopMargin = new List<float>();
+        List<float> _fOldRightMargin = new List<float>();
+        List<float> _fOldBottomMargin = new List<float>();
         bool _bMarginsSaved;
 
         void SetMargins()
@@ -453,16 +458,19 @@ namespace Reporter
                     }
 
                     PageCollection arPages = _report.Pages;
+                    _fOldLeftMargin.Clear();
+                    _fOldTopMargin.Clear();
+                    _fOldRightMargin.Clear();
+                    _fOldBottomMargin.Clear();
 
                     foreach (ReportPage p in arPages)
                     {
-                        // The saved margins are overwritten on each page, so only the last page's
-                        // original margins survive. RestoreMargins then applies those to every
-                        // page.
-                        _fOldLeftMargin = p.LeftMargin;
-                        _fOldTopMargin = p.TopMargin;
-                        _fOldRightMargin = p.RightMargin;
-                        _fOldBottomMargin = p.BottomMargin;
+                        // Each page's original margins are saved in page order, so RestoreMargins
+                        // gives every page its own back.
+                        _fOldLeftMargin.Add(p.LeftMargin);
+                        _fOldTopMargin.Add(p.TopMargin);
+                        _fOldRightMargin.Add(p.RightMargin);
+                        _fOldBottomMargin.Add(p.BottomMargin);
                         _bMarginsSaved = true;
 
                         
@@ -477,8 +485,8 @@ namespace Reporter
             }      
         }
         /// <summary>
-        /// This restores whatever SetMargins last saved. If SetMargins changed nothing, the pages
-        /// keep the template's own margins.
+        /// This gives each page back the margins SetMargins last saved for it. If SetMargins changed
+        /// nothing, the pages keep the template's own margins.
         /// </summary>
         void RestoreMargins()
         {
@@ -486,12 +494,13 @@ namespace Reporter
                 return;
             _bMarginsSaved = false;
             PageCollection arPages = _report.Pages;
+            int i = 0;
             foreach (ReportPage p in arPages)
             {
-                p.LeftMargin = _fOldLeftMargin;
-                p.TopMargin = _fOldTopMargin;
-                p.RightMargin = _fOldRightMargin;
-                p.BottomMargin = _fOldBottomMargin;
+                p.LeftMargin = _fOldLeftMargin[i];
+                p.TopMargin = _fOldTopMargin[i];
+                p.RightMargin = _fOldRightMargin[i];
+                p.BottomMargin = _fOldBottomMargin[i++];
             }
         }
 
@@ -506,9 +515,9 @@ namespace Reporter
                 _report.UseFileCache = false;
  
             }
-            // prevHeight holds the height of the last page before it was overridden. It is
-            // restored to every page after export, and only when paging is on.
-            float prevHeight= 0;
+            // prevHeight holds each page's height before it was overridden. The pages get them back
+            // after export, and only when paging is on.
+            List<float> prevHeight= null;
 //paging option from template
             if (bPaging)//from dll interface            
                 prevHeight = SetPageHeight();
@@ -571,8 +580,9 @@ namespace Reporter
                 if (bPaging )
                 {
                     PageCollection pages = _report.Pages;
+                    int i = 0;
                     foreach (ReportPage p in pages)
-                        p.PaperHeight = prevHeight;
+                        p.PaperHeight = prevHeight[i++];
                 }
             }
             catch (Exception ex)
@@ -790,7 +800,7 @@ namespace Reporter
         }
 
 
-        float SetPageWidth()
+        List<float> SetPageWidth()
         {
             string sWidth = _report.GetParameterValue("PageWidth") as string;
             if (sWidth == null)
@@ -810,17 +820,16 @@ namespace Reporter
                     nNewWidth = 210;//default width for A4 paper
 
             PageCollection arPages = _report.Pages;
-            float fOldWidth = 0;
+            List<float> arOldWidth = new List<float>();
             foreach (ReportPage p in arPages)
             {
-                fOldWidth = p.PaperWidth;
+                arOldWidth.Add(p.PaperWidth);
                 p.PaperWidth = nNewWidth;
             }
-            // Only the last page's previous width is returned, so callers restoring it give every
-            // page that one value.
-            return fOldWidth;
+            // Each page's previous width is returned in page order.
+            return arOldWidth;
         }
-        float SetPageHeight()
+        List<float> SetPageHeight()
         {
             string sHeight = _report.GetParameterValue("PageHeight") as string;
             if (sHeight == null)
@@ -840,13 +849,13 @@ namespace Reporter
                     nNewHeight = 297;//default height for A4 paper
 
             PageCollection arPages = _report.Pages;
-            float fOldHeight = 0;
+            List<float> arOldHeight = new List<float>();
             foreach (ReportPage p in arPages)
             {
-                fOldHeight = p.PaperHeight;
+                arOldHeight.Add(p.PaperHeight);
                 p.PaperHeight = nNewHeight;
             }
-            return fOldHeight;
+            return arOldHeight;
         }
 
         public bool ExportToPDF(string outputFile)
@@ -854,7 +863,7 @@ namespace Reporter
             try
             {                
                 // Margins and paper size are overridden only for this export and restored
-                // afterwards, but the restore is skipped if an exception is thrown on the way.
+                // afterwards, also when preparing or exporting throws.
                 SetMargins();
                 
                 float nNewWidth;
@@ -888,12 +897,12 @@ namespace Reporter
                         nNewHeight = 297;//default height for A4 paper
 
                 PageCollection arPages = _report.Pages;
-                float fOldWidth = 0;
-                float fOldHeight = 0;
+                List<float> arOldWidth = new List<float>();
+                List<float> arOldHeight = new List<float>();
                 foreach (ReportPage p in arPages)
                 {
-                    fOldHeight = p.PaperHeight;
-                    fOldWidth = p.PaperWidth;
+                    arOldHeight.Add(p.PaperHeight);
+                    arOldWidth.Add(p.PaperWidth);
 
                     p.PaperHeight = nNewHeight;
                     p.PaperWidth = nNewWidth;
@@ -919,21 +928,27 @@ namespace Reporter
 
                 // The report is prepared again here so the overridden sizes, margins and footer
                 // take effect; this method therefore needs registered data from an earlier call.
-                _report.Prepare();
-
-                PDFExport ex = new PDFExport();
-                _report.Export(ex, outputFile);
-
-                foreach (ReportPage p in arPages)
+                try
                 {
-                    p.PaperHeight =fOldHeight;
-                    p.PaperWidth =fOldWidth;
+                    _report.Prepare();
+
+                    PDFExport ex = new PDFExport();
+                    _report.Export(ex, outputFile);
                 }
-                RestoreMargins();
-                if (fo != null)
+                finally
                 {
-                    fo.Visible = false;
-                    _report.DoublePass = false;
+                    int i = 0;
+                    foreach (ReportPage p in arPages)
+                    {
+                        p.PaperHeight =arOldHeight[i];
+                        p.PaperWidth =arOldWidth[i++];
+                    }
+                    RestoreMargins();
+                    if (fo != null)
+                    {
+                        fo.Visible = false;
+                        _report.DoublePass = false;
+                    }
                 }
                 
 
@@ -960,6 +975,8 @@ namespace Reporter
             if (path.Length > 0)
             {
                 bool b = File.Exists(path);
+                if (_report != null)
+                    _report.Dispose();
                 _report = new FastReport.Report();
                 _report.LoadPrepared(path);
             }
