@@ -11,8 +11,8 @@ namespace OpenXmlExcel
     /// </summary>
     public class ExcelWorkBook
     {
-        private SpreadsheetDocument workbook;
-        private WorkbookPart workbookPart1;
+        private SpreadsheetDocument document;
+        private WorkbookPart workbookPart;
 
         /// <summary>
         /// Creates the file with an empty workbook. The stylesheet holds one entry in each list
@@ -20,11 +20,11 @@ namespace OpenXmlExcel
         /// </summary>
         public void GenerateXLSX(string path)
         {
-            this.workbook = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
-            this.workbookPart1 = this.workbook.AddWorkbookPart();
-            this.workbookPart1.Workbook = new Workbook(new Sheets());
+            this.document = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
+            this.workbookPart = this.document.AddWorkbookPart();
+            this.workbookPart.Workbook = new Workbook(new Sheets());
 
-            var stylesPart = this.workbookPart1.AddNewPart<WorkbookStylesPart>();
+            var stylesPart = this.workbookPart.AddNewPart<WorkbookStylesPart>();
             stylesPart.Stylesheet = new Stylesheet(
                 new Fonts(new Font(
                     new FontSize { Val = 11 },
@@ -46,13 +46,13 @@ namespace OpenXmlExcel
         /// </summary>
         public ExcelWorkSheet CreateExcelWorksheet(string name)
         {
-            var worksheetPart = this.workbookPart1.AddNewPart<WorksheetPart>();
+            var worksheetPart = this.workbookPart.AddNewPart<WorksheetPart>();
             worksheetPart.Worksheet = new Worksheet(new SheetData());
 
-            var sheetsElement = this.workbookPart1.Workbook.Sheets;
+            var sheetsElement = this.workbookPart.Workbook.Sheets;
             sheetsElement.Append(new Sheet
             {
-                Id = this.workbookPart1.GetIdOfPart(worksheetPart),
+                Id = this.workbookPart.GetIdOfPart(worksheetPart),
                 SheetId = (uint)sheetsElement.Count() + 1,
                 Name = name
             });
@@ -60,26 +60,26 @@ namespace OpenXmlExcel
             return new ExcelWorkSheet(name)
             {
                 ws = worksheetPart.Worksheet,
-                workbook = this.workbook,
-                workbook1 = this.workbookPart1.Workbook,
-                workbookPart1 = this.workbookPart1
+                document = this.document,
+                workbook = this.workbookPart.Workbook,
+                workbookPart = this.workbookPart
             };
         }
 
         public void Save()
         {
-            foreach (var worksheetPart in this.workbookPart1.WorksheetParts)
+            foreach (var worksheetPart in this.workbookPart.WorksheetParts)
             {
                 worksheetPart.Worksheet.Save();
             }
 
-            this.workbookPart1.WorkbookStylesPart.Stylesheet.Save();
-            this.workbookPart1.Workbook.Save();
+            this.workbookPart.WorkbookStylesPart.Stylesheet.Save();
+            this.workbookPart.Workbook.Save();
         }
 
         public void Close()
         {
-            this.workbook.Dispose();
+            this.document.Dispose();
         }
     }
 }

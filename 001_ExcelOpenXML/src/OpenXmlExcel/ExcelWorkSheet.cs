@@ -28,9 +28,9 @@ namespace OpenXmlExcel
         uint iExcelIndex = 164;
 
         internal DocumentFormat.OpenXml.Spreadsheet.Worksheet ws { get; set; }
-        internal SpreadsheetDocument workbook { get; set; }
-        internal Workbook workbook1 { get; set; }
-        internal WorkbookPart workbookPart1 { get; set; }
+        internal SpreadsheetDocument document { get; set; }
+        internal Workbook workbook { get; set; }
+        internal WorkbookPart workbookPart { get; set; }
 
         public ExcelWorkSheet(string name)
         {
@@ -249,11 +249,11 @@ namespace OpenXmlExcel
         {
             CellProperty myCellProperty = new CellProperty();
 
-            var cf = this.workbookPart1.WorkbookStylesPart.Stylesheet.CellFormats.Cast<CellFormat>().ElementAt((int)cell.StyleIndex.Value);
+            var cf = this.workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Cast<CellFormat>().ElementAt((int)cell.StyleIndex.Value);
 
             if (cf.FontId != null)
             {
-                var font = this.workbookPart1.WorkbookStylesPart.Stylesheet.Fonts.Cast<DocumentFormat.OpenXml.Spreadsheet.Font>().ElementAt((int)cf.FontId.Value);
+                var font = this.workbookPart.WorkbookStylesPart.Stylesheet.Fonts.Cast<DocumentFormat.OpenXml.Spreadsheet.Font>().ElementAt((int)cf.FontId.Value);
 
                 float size = (float)font.FontSize.Val.Value;
 
@@ -263,7 +263,7 @@ namespace OpenXmlExcel
 
             if (cf.FillId != null)
             {
-                var BackFill = (Fill)this.workbookPart1.WorkbookStylesPart.Stylesheet.Fills.Cast<Fill>().ElementAt((int)cf.FillId.Value);
+                var BackFill = this.workbookPart.WorkbookStylesPart.Stylesheet.Fills.Cast<Fill>().ElementAt((int)cf.FillId.Value);
 
                 if (BackFill.PatternFill.ForegroundColor != null)
                 {
@@ -281,7 +281,7 @@ namespace OpenXmlExcel
                 myCellProperty.NumberFormatId = cf.NumberFormatId;
                 if (myCellProperty.NumberFormatId >= 164)
                 {
-                    var numFormat = this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats.Cast<NumberingFormat>().Where(m => m.NumberFormatId == myCellProperty.NumberFormatId.Value).FirstOrDefault();
+                    var numFormat = this.workbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats.Cast<NumberingFormat>().Where(m => m.NumberFormatId == myCellProperty.NumberFormatId.Value).FirstOrDefault();
 
                     if (numFormat != null)
                         myCellProperty.CustomNumberFormat = numFormat.FormatCode;
@@ -323,7 +323,7 @@ namespace OpenXmlExcel
                 if (CurCell.DataType != null && CurCell.DataType == CellValues.SharedString)
                 {
                     String sid = CurCell.CellValue.Text;
-                    cell.CellValue.Text = GetinlineString(Convert.ToInt32(sid));
+                    cell.CellValue.Text = GetSharedString(Convert.ToInt32(sid));
                 }
 
                 if (CurCell.DataType != null && CurCell.DataType == CellValues.InlineString)
@@ -355,14 +355,13 @@ namespace OpenXmlExcel
         }
 
         /// <summary>
-        /// get inline (shared) string by index
+        /// get shared string by index
         /// </summary>
         /// <param name="index"></param>
         /// <returns></returns>
-        private string GetinlineString(int index)
+        private string GetSharedString(int index)
         {
-            String value = "";
-            SharedStringItem ssi = this.workbookPart1.SharedStringTablePart.SharedStringTable.ChildElements.Cast<SharedStringItem>().ElementAt(index);
+            SharedStringItem ssi = this.workbookPart.SharedStringTablePart.SharedStringTable.ChildElements.Cast<SharedStringItem>().ElementAt(index);
 
             if (ssi.Text != null)
             {
@@ -370,8 +369,7 @@ namespace OpenXmlExcel
             }
             else
             {
-                value = ssi.InnerXml;
-                return value;
+                return ssi.InnerXml;
             }
         }
 
@@ -401,8 +399,7 @@ namespace OpenXmlExcel
 
             Row row = this.GetRow(SheetData, rowIndex);
 
-            Cell refCell = null;
-            refCell = row.Elements<Cell>().Where(c => c.CellReference.Value == addressName).FirstOrDefault();
+            Cell refCell = row.Elements<Cell>().Where(c => c.CellReference.Value == addressName).FirstOrDefault();
 
             // An existing cell keeps its style; only the value text is replaced, and new text is
             // stored in the value itself, not in a shared or inline string. A null value leaves
@@ -539,7 +536,7 @@ namespace OpenXmlExcel
 
             UInt32Value BorderId = this.FindBorders(CellProperty, AppendIfNonExist: false);
 
-            var CellFormats = this.workbookPart1.WorkbookStylesPart.Stylesheet.CellFormats.ChildElements.Cast<OpenXmlElement>();
+            var CellFormats = this.workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ChildElements.Cast<OpenXmlElement>();
             UInt32Value i = 0;
 
             foreach (CellFormat Format in CellFormats)
@@ -583,9 +580,9 @@ namespace OpenXmlExcel
 
             if (AppendIfNonExist)
             {
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.CellFormats.Append(this.MakeCellFormat(CellProperty));
+                this.workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Append(this.MakeCellFormat(CellProperty));
                 // The format was just appended, so its index is Count - 1.
-                return UInt32Value.FromUInt32((uint)(this.workbookPart1.WorkbookStylesPart.Stylesheet.CellFormats.Count() - 1));
+                return UInt32Value.FromUInt32((uint)(this.workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Count() - 1));
             }
 
             return 0;
@@ -637,8 +634,7 @@ namespace OpenXmlExcel
         /// </summary>
         private CellFormat MakeCellFormat(CellProperty CellProperty)
         {
-            UInt32Value NumberFormatId = 0;
-            NumberFormatId = this.FindNumberFormat(CellProperty, AppendIfNonExist: true);
+            UInt32Value NumberFormatId = this.FindNumberFormat(CellProperty, AppendIfNonExist: true);
 
             var myFormat = new CellFormat { NumberFormatId = NumberFormatId };
             myFormat.FontId = this.FindFontByAttribute(CellProperty, AppendIfNonExist: true);
@@ -724,7 +720,7 @@ namespace OpenXmlExcel
                 return null;
             }
 
-            var borders = this.workbookPart1.WorkbookStylesPart.Stylesheet.Borders.ChildElements.Cast<Border>();
+            var borders = this.workbookPart.WorkbookStylesPart.Stylesheet.Borders.ChildElements.Cast<Border>();
             UInt32Value i = 0;
 
             foreach (Border myBorder in borders)
@@ -737,7 +733,7 @@ namespace OpenXmlExcel
                 {
                     i++;
                 }
-                else if (myLeftBorder.Color.Rgb.Value == ((Color)CellProperty.BorderColor).Rgb.Value)
+                else if (myLeftBorder.Color.Rgb.Value == CellProperty.BorderColor.Rgb.Value)
                 {
                     return i;
                 }
@@ -749,8 +745,8 @@ namespace OpenXmlExcel
 
             if (AppendIfNonExist)
             {
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.Borders.Append(this.CreateBorderForCell(CellProperty.BorderColor));
-                return UInt32Value.FromUInt32((uint)(this.workbookPart1.WorkbookStylesPart.Stylesheet.Borders.Count() - 1));
+                this.workbookPart.WorkbookStylesPart.Stylesheet.Borders.Append(this.CreateBorderForCell(CellProperty.BorderColor));
+                return UInt32Value.FromUInt32((uint)(this.workbookPart.WorkbookStylesPart.Stylesheet.Borders.Count() - 1));
             }
 
             // When nothing is found and nothing is appended, this returns count + 1, an index that
@@ -785,12 +781,12 @@ namespace OpenXmlExcel
 
             // The stylesheet may lack a numberingFormats element, so one is created before
             // searching or appending.
-            if (this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats == null)
+            if (this.workbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats == null)
             {
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats = new NumberingFormats();
+                this.workbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats = new NumberingFormats();
             }
 
-            var numberFormats = this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats.ChildElements.Cast<NumberingFormat>();
+            var numberFormats = this.workbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats.ChildElements.Cast<NumberingFormat>();
             this.iExcelIndex = Math.Max(this.iExcelIndex, numberFormats.Select(f => f.NumberFormatId.Value + 1).DefaultIfEmpty(0U).Max());
 
             UInt32Value i = 0;
@@ -816,7 +812,7 @@ namespace OpenXmlExcel
             if (AppendIfNonExist)
             {
                 NumberingFormat newNumberFormat = this.CreateCustomNumberFormat(CellProperty.CustomNumberFormat);
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.NumberingFormats.Append(newNumberFormat);
+                this.workbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats.Append(newNumberFormat);
                 return newNumberFormat.NumberFormatId;
             }
 
@@ -839,8 +835,8 @@ namespace OpenXmlExcel
 
             PatternFill patternFill = new PatternFill() { PatternType = PatternValues.Solid };
 
-            ForegroundColor foregroundColor = new ForegroundColor() { Rgb = ((Color)CellProperty.CellBackgroundColor).Rgb };
-            BackgroundColor backgroundColor = new BackgroundColor() { Indexed = (UInt32Value)64U };
+            ForegroundColor foregroundColor = new ForegroundColor() { Rgb = CellProperty.CellBackgroundColor.Rgb };
+            BackgroundColor backgroundColor = new BackgroundColor() { Indexed = 64U };
             patternFill.ForegroundColor = foregroundColor;
             patternFill.BackgroundColor = backgroundColor;
             fill.Append(patternFill);
@@ -881,7 +877,7 @@ namespace OpenXmlExcel
                 return 0;
             }
 
-            var fills = this.workbookPart1.WorkbookStylesPart.Stylesheet.Fills.ChildElements.Cast<Fill>().ToArray();
+            var fills = this.workbookPart.WorkbookStylesPart.Stylesheet.Fills.ChildElements.Cast<Fill>().ToArray();
 
             // Fills without a foreground color are skipped, but i still counts them, so a match
             // returns its true position.
@@ -890,7 +886,7 @@ namespace OpenXmlExcel
                 var myForegroundColor = fills[i].Descendants<ForegroundColor>().FirstOrDefault();
                 if (myForegroundColor != null)
                 {
-                    if (myForegroundColor.Rgb.Value == ((Color)CellProperty.CellBackgroundColor).Rgb.Value)
+                    if (myForegroundColor.Rgb.Value == CellProperty.CellBackgroundColor.Rgb.Value)
                     {
                         return i;
                     }
@@ -899,8 +895,8 @@ namespace OpenXmlExcel
 
             if (AppendIfNonExist)
             {
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.Fills.Append(this.GenerateFill(CellProperty));
-                return UInt32Value.FromUInt32((uint)(this.workbookPart1.WorkbookStylesPart.Stylesheet.Fills.Count() - 1));
+                this.workbookPart.WorkbookStylesPart.Stylesheet.Fills.Append(this.GenerateFill(CellProperty));
+                return UInt32Value.FromUInt32((uint)(this.workbookPart.WorkbookStylesPart.Stylesheet.Fills.Count() - 1));
             }
 
             // When nothing is found and nothing is appended, this returns count + 1, which matches
@@ -934,11 +930,11 @@ namespace OpenXmlExcel
 
             if (CellProperty.CellColor == null)
             {
-                font.Color = new Color { Theme = (UInt32Value)1U };
+                font.Color = new Color { Theme = 1U };
             }
             else
             {
-                font.Color = new Color { Rgb = ((Color)CellProperty.CellColor).Rgb };
+                font.Color = new Color { Rgb = CellProperty.CellColor.Rgb };
             }
 
             var fontName = new FontName { Val = OriFont.Name };
@@ -959,7 +955,7 @@ namespace OpenXmlExcel
         /// <param name="cellProperty"></param>
         private UInt32Value FindFontByAttribute(CellProperty cellProperty, bool AppendIfNonExist = true)
         {
-            var fonts = this.workbookPart1.WorkbookStylesPart.Stylesheet.Fonts.ChildElements.Cast<DocumentFormat.OpenXml.Spreadsheet.Font>();
+            var fonts = this.workbookPart.WorkbookStylesPart.Stylesheet.Fonts.ChildElements.Cast<DocumentFormat.OpenXml.Spreadsheet.Font>();
 
             var font = MakeFont(cellProperty);
 
@@ -1015,8 +1011,8 @@ namespace OpenXmlExcel
 
             if (AppendIfNonExist)
             {
-                this.workbookPart1.WorkbookStylesPart.Stylesheet.Fonts.Append(font);
-                return UInt32Value.FromUInt32((uint)(this.workbookPart1.WorkbookStylesPart.Stylesheet.Fonts.Count() - 1));
+                this.workbookPart.WorkbookStylesPart.Stylesheet.Fonts.Append(font);
+                return UInt32Value.FromUInt32((uint)(this.workbookPart.WorkbookStylesPart.Stylesheet.Fonts.Count() - 1));
             }
 
             // When nothing is found and nothing is appended, this returns count + 1, which matches
