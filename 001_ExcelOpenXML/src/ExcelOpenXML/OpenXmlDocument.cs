@@ -70,7 +70,7 @@ namespace ExcelOpenXML
 
                     // A cell format with no number format id is treated as 0, the General format,
                     // so it never counts as a date or currency.
-                    uint formatId = (uint)(cf.NumberFormatId != null ? cf.NumberFormatId.Value : 0);
+                    uint formatId = cf.NumberFormatId != null ? cf.NumberFormatId.Value : 0;
 
                     _cellFormats.Add(formatId);
                 }
@@ -647,7 +647,7 @@ namespace ExcelOpenXML
                                 // Cells with no data type or type "n" are numeric, so their style's number
                                 // format decides between date, currency and plain number. The date
                                 // check wins when a format matches both.
-                                uint styleIndex = (uint)(cell.StyleIndex != null ? cell.StyleIndex.Value : 0);
+                                uint styleIndex = cell.StyleIndex != null ? cell.StyleIndex.Value : 0;
 
                                 // A blank cell, such as the one that stands for a missing cell,
                                 // leaves the type open (-1) for the next row to set.

@@ -24,9 +24,9 @@ namespace ExcelOpenXML
         private int _chartType;
         private string _chartTitle;
         /// <summary>
-        /// A LegendPositionValues code; 3 puts the legend on the right.
+        /// A LegendPositionValues code.
         /// </summary>
-        private int _legendPosition = 3;
+        private int _legendPosition = (int)C.LegendPositionValues.Right;
         private bool _showLabels;
         private bool _showValue;
         private bool _showName;
@@ -154,7 +154,7 @@ namespace ExcelOpenXML
         /// </summary>
         public void SetLegendPosition(int pos)
         {
-            _legendPosition = Enum.IsDefined(typeof(C.LegendPositionValues), pos) ? pos : 3;
+            _legendPosition = Enum.IsDefined(typeof(C.LegendPositionValues), pos) ? pos : (int)C.LegendPositionValues.Right;
             BuildChart();
         }
 
@@ -204,7 +204,7 @@ namespace ExcelOpenXML
                 values.Append(new C.NumericPoint(new C.NumericValue(_chartValues[i].ToString(CultureInfo.InvariantCulture))) { Index = (uint)i });
             }
 
-            bool horizontal = _chartType == 0;
+            bool horizontal = _chartType == (int)C.BarDirectionValues.Bar;
             C.BarChart barChart = new C.BarChart(
                 new C.BarDirection() { Val = horizontal ? C.BarDirectionValues.Bar : C.BarDirectionValues.Column },
                 new C.BarGrouping() { Val = C.BarGroupingValues.Clustered },
