@@ -6,7 +6,7 @@ using ExcelOpenXML;
 namespace ExcelOpenXMLExample
 {
     /// <summary>
-    /// Does a COM client's part for the library's jobs: writes a workbook with a chart, reads it
+    /// Does a COM client's part for what the library does: writes a workbook with a chart, reads it
     /// back, tries a missing and a broken file, and fills the Word form template shipped beside
     /// this program. Files go to the folder given as the first argument, else the current one.
     /// </summary>

@@ -12,9 +12,9 @@ using W = DocumentFormat.OpenXml.Wordprocessing;
 namespace ExcelOpenXML.Tests
 {
     /// <summary>
-    /// One test per job of the library, as a COM client runs it.
+    /// One test per use of the library, as a COM client runs it.
     /// </summary>
-    public class JobTests : TempFolder
+    public class DocumentTests : TempFolder
     {
         [Fact]
         public void WrittenWorkbookOpensAgainWithItsValuesTypesAndMergesAndValidates()

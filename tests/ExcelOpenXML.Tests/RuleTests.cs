@@ -5,7 +5,7 @@ using Xunit;
 namespace ExcelOpenXML.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on: type codes, style checks, shared strings and gap filling.
+    /// The rules those uses rest on: type codes, style checks, shared strings and gap filling.
     /// </summary>
     public class RuleTests : TempFolder
     {

@@ -42,7 +42,7 @@ namespace TestAppClient.Tests
         }
 
         [Fact]
-        public void Job7_WritesStyledValuesAndReadsThemBack()
+        public void WritesStyledValuesAndReadsThemBack()
         {
             ws.InsertCellInWorksheet(1, 1, "Текст", Styled());
             ws.InsertCellInWorksheet(2, 1, 42, null);
