@@ -370,13 +370,13 @@ namespace Reporter
                     case 4:
                     if (HeaderFont != null)
                         HeaderFont.Dispose();
-                    HeaderFont = new Font(sFontName, (float)nFontSize, fs);
+                    HeaderFont = new Font(sFontName, nFontSize, fs);
                     HeaderColor = Color.FromArgb(nRed, nGreen, nBlue);
                     break;
                     case 5:
                     if (FooterFont != null)
                         FooterFont.Dispose();
-                    FooterFont = new Font(sFontName, (float)nFontSize, fs);
+                    FooterFont = new Font(sFontName, nFontSize, fs);
                     FooterColor = Color.FromArgb(nRed, nGreen, nBlue);
                     break;
                     case 0:
@@ -645,13 +645,13 @@ namespace Reporter
                     switch (nPlainType)
                     {
                         case 1:
-                            Font f = new Font(sFontName, (float)nFontSize, fs);
+                            Font f = new Font(sFontName, nFontSize, fs);
                             break;
                         case 2:
-                            f = new Font(sFontName, (float)nFontSize, fs);
+                            f = new Font(sFontName, nFontSize, fs);
                             break;
                         case 3:
-                            f = new Font(sFontName, (float)nFontSize, fs);
+                            f = new Font(sFontName, nFontSize, fs);
                             break;
                     }
 
@@ -974,7 +974,6 @@ namespace Reporter
             // ShowPrepared.
             if (path.Length > 0)
             {
-                bool b = File.Exists(path);
                 if (_report != null)
                     _report.Dispose();
                 _report = new FastReport.Report();
@@ -1109,8 +1108,7 @@ namespace Reporter
                         
             ReportGroup rg = new ReportGroup();
             rg.bCount = bCount;
-            int nCount = _arGroups.Add(rg);
-            return nCount;
+            return _arGroups.Add(rg);
         }
         public void AddCustomSubCount(int iGroupOrder, int iFieldOrder)
         {
@@ -1130,7 +1128,7 @@ namespace Reporter
         {
             ReportField rf = new ReportField();
             rf.sFieldName = fieldName;
-            rf.sFieldType = fieldType;
+            rf.nFieldType = fieldType;
             if (_arFields == null)
                 _arFields = new ArrayList();
 
@@ -1192,7 +1190,6 @@ namespace Reporter
             {
                 MemoryStream memoryStream = new MemoryStream();
 
-                StreamReader reader = new StreamReader(memoryStream);
                 unsafe
                 {
                     int n = 0;

@@ -19,9 +19,6 @@ namespace Reporter
     public class ReportField
     {
         public string sFieldName;
-        /// <summary>
-        /// Holds an int despite the string-style prefix.
-        /// </summary>
-        public int sFieldType;
+        public int nFieldType;
     }
 }
