@@ -72,7 +72,7 @@ namespace ReporterExample
             Application.Idle += CloseWindowsSoon;
             IReporter r = new FastReports();
 
-            Console.WriteLine("== Job 8: template");
+            Console.WriteLine("== Template");
             Show("LoadTemplate(missing.frx)", r.LoadTemplate(Path.Combine(outDir, "missing.frx")) + ", " + r.GetLastError());
             Show("LoadTemplate(CustomTable.frx)", r.LoadTemplate(template));
             Show("GetTemplatePath", r.GetTemplatePath());
@@ -87,7 +87,7 @@ namespace ReporterExample
             foreach (Parameter p in r.GetTemlateParameters())
                 Console.WriteLine("  parameter " + p._name + " = \"" + p._value + "\" (" + p._description + ")");
 
-            Console.WriteLine("== Job 9: generate and export");
+            Console.WriteLine("== Generate and export");
             Show("Generate(bad XML)", r.Generate(new DataStream(Encoding.UTF8.GetBytes("<Data><_Employees>"))) + ", " + r.GetLastError());
             Show("Generate(employees.xml)", r.Generate(Data()));
             string html;
@@ -108,7 +108,7 @@ namespace ReporterExample
             ok = r.ShowPrepared(file);
             Show("ShowPrepared(report.fpx)", ok + (ok ? "" : ", " + r.GetLastError()));
 
-            Console.WriteLine("== Job 10: custom table");
+            Console.WriteLine("== Custom table");
             Show("LoadTemplate(CustomTable.frx)", r.LoadTemplate(template));
             r.SetCustom(true);
             r.ClearFields();

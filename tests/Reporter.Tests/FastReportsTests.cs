@@ -64,7 +64,7 @@ namespace Reporter.Tests
         }
 
         [Fact]
-        public void Job8_Template()
+        public void Template()
         {
             Assert.True(_r.LoadTemplate(_template));
             // A failed load gives the reason and keeps the previous template.
@@ -90,7 +90,7 @@ namespace Reporter.Tests
         }
 
         [Fact]
-        public void Job9_GenerateAndExport()
+        public void GenerateAndExport()
         {
             Assert.True(_r.LoadTemplate(_template));
             Assert.True(_r.Generate(Data()), _r.GetLastError());
@@ -115,7 +115,7 @@ namespace Reporter.Tests
         }
 
         [Fact]
-        public void Job9_ShowPrepared()
+        public void ShowPrepared()
         {
             Assert.True(_r.LoadTemplate(_template));
             Assert.True(_r.Generate(Data()));
@@ -149,7 +149,7 @@ namespace Reporter.Tests
         }
 
         [Fact]
-        public void Job10_CustomTable()
+        public void CustomTable()
         {
             Assert.True(_r.LoadTemplate(_template));
             _r.SetCustom(true);
