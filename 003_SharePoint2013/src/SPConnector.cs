@@ -402,7 +402,6 @@ namespace SharePoint2013
                 _clientContext.Load(collWeb);
                 _clientContext.ExecuteQuery();
 
-                int count = collWeb.Count;
                 foreach (Microsoft.SharePoint.Client.Web oSubWeb in collWeb)
                 {
                     spChildWebList.AddFolder(oSubWeb);

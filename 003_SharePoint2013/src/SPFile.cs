@@ -34,7 +34,7 @@ using Microsoft.SharePoint.Client;
         /// Each user getter loads the user and runs its own server round trip, so calling several
         /// costs one query each.
         /// </summary>
-        public new ISPUser GetAuthor()
+        public ISPUser GetAuthor()
         {
             try
             {

@@ -46,7 +46,7 @@ namespace SharePoint2013
         /// Returns null rather than an empty list when no folder was supplied; query failures are
         /// not caught and reach the caller.
         /// </summary>
-        public  new ISPFolderList GetChildFolders()
+        public ISPFolderList GetChildFolders()
         {
             if (_folder != null)
             {
@@ -68,7 +68,7 @@ namespace SharePoint2013
         /// Lists only files directly in this folder, not in subfolders; null when no folder was
         /// supplied.
         /// </summary>
-        public new  ISPFileList GetFiles()
+        public ISPFileList GetFiles()
         {
             if (_folder != null)
             {

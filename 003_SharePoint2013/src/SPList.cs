@@ -98,7 +98,6 @@ namespace SharePoint2013
                         // mode -1 is all fields
                         if (mode == -1)
                         {
-                            int count = listFields.Count;
 							
                             foreach (var f in listFields)
                             {
@@ -120,7 +119,6 @@ namespace SharePoint2013
                                     this._list.Context.Load(viewFields);
                                     _list.Context.ExecuteQuery();
 
-                                    int count1 = viewFields.Count;
                                     foreach (var title in viewFields)
                                     {
                                         foreach (var f in listFields)
