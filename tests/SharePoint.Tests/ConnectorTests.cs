@@ -7,12 +7,12 @@ using Xunit;
 namespace SharePoint.Tests
 {
     /// <summary>
-    /// One test per job (11-15), as a COM client runs it through SPFactory's connector.
+    /// One test per use of the connector, as a COM client runs it through SPFactory's connector.
     /// </summary>
-    public class JobTests : SiteTest
+    public class ConnectorTests : SiteTest
     {
         [Fact]
-        public void Job11_Connect()
+        public void SignsInWithNameAndPassword()
         {
             string error;
             Assert.True(Sp.Init_2(Intranet, @"CONTOSO\alice", "Alice-2013", false, out error));
@@ -26,7 +26,7 @@ namespace SharePoint.Tests
         // A COM client that registers SharePointCOM.dll from its build output (here a copy of that
         // folder, with the client beside it) gets the connector laid out there.
         [Fact]
-        public void Job11_ConnectThroughSharePointCOMOutput()
+        public void ConnectThroughSharePointCOMOutput()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             string client = Path.Combine(Work, "client");
@@ -45,7 +45,7 @@ namespace SharePoint.Tests
         }
 
         [Fact]
-        public void Job12_Browse()
+        public void Browse()
         {
             Connect();
             Assert.Equal(new[] { "Shared Documents" }, Names(Sp.GetFolderListByURL("/")));
@@ -60,7 +60,7 @@ namespace SharePoint.Tests
         }
 
         [Fact]
-        public void Job13_Files()
+        public void Files()
         {
             string error;
             string url = "/Shared Documents/Notes.txt";
@@ -97,7 +97,7 @@ namespace SharePoint.Tests
         }
 
         [Fact]
-        public void Job14_Lists()
+        public void Lists()
         {
             string value;
             Connect();
@@ -136,7 +136,7 @@ namespace SharePoint.Tests
         }
 
         [Fact]
-        public void Job15_UsersAndGroups()
+        public void UsersAndGroups()
         {
             Connect();
             ISPUserList users = Sp.GetUserCollection();
