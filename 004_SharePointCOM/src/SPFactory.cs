@@ -47,7 +47,7 @@ namespace SharePointCOM
 				// Passing true makes a missing type throw here instead of returning null.
 				type = assem.GetType("SharePoint2010.SPConnector", true);
 
-				Type[] opa = assem.GetTypes();
+				assem.GetTypes();
 				connector = (ISPConnector)Activator.CreateInstance(type);
 			}
 			catch (Exception)
