@@ -33,7 +33,7 @@ namespace SharePointExample
         static void Connect(ISPConnector sp)
         {
             string error;
-            Console.WriteLine("== 11. Connect");
+            Console.WriteLine("== Connect");
             Console.WriteLine("Init, anonymous: " + sp.Init(Intranet, false) + "; name " + sp.GetConnectionName() + "; site " + sp.GetSiteURL());
             Console.WriteLine("Init_2, wrong password: " + sp.Init_2(Intranet, @"CONTOSO\alice", "wrong", false, out error) + "; " + error);
             Console.WriteLine("Init_2, unknown site: " + sp.Init_2("http://nowhere.contoso.local", @"CONTOSO\alice", "Alice-2013", false, out error) + "; " + error);
@@ -51,7 +51,7 @@ namespace SharePointExample
 
         static void Browse(ISPConnector sp)
         {
-            Console.WriteLine("== 12. Browse");
+            Console.WriteLine("== Browse");
             Console.WriteLine("/: " + Names(sp.GetFolderListByURL("/")) + "; /Shared Documents: " + Names(sp.GetFolderListByURL("/Shared Documents")));
             ISPFolder docs = sp.GetFolderByURL("/Shared Documents");
             ISPFileList files = docs.GetFiles();
@@ -71,7 +71,7 @@ namespace SharePointExample
             string url = "/Shared Documents/Notes.txt";
             string local = Path.Combine(_work, "Notes.txt");
             string copy = Path.Combine(_work, "copy.txt");
-            Console.WriteLine("== 13. Files");
+            Console.WriteLine("== Files");
             File.WriteAllText(local, "Notes, first text.\n");
             Console.WriteLine("UploadFile: " + sp.UploadFile(local, url, out error) + "; again: " + sp.UploadFile(local, url, out error) + "; " + error);
             ISPFile file = sp.GetFileByURL(url, out error);
@@ -103,7 +103,7 @@ namespace SharePointExample
         static void Lists(ISPConnector sp)
         {
             string error, value;
-            Console.WriteLine("== 14. Lists");
+            Console.WriteLine("== Lists");
             ISPListList lists = sp.GetListCollection();
             Console.Write("lists:");
             for (int i = 0; i < lists.GetCount(); i++)
@@ -135,7 +135,7 @@ namespace SharePointExample
 
         static void UsersAndGroups(ISPConnector sp)
         {
-            Console.WriteLine("== 15. Users and groups");
+            Console.WriteLine("== Users and groups");
             ISPUserList users = sp.GetUserCollection();
             for (int i = 0; i < users.GetCount(); i++)
             {
