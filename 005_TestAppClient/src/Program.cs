@@ -102,9 +102,8 @@ namespace TestAppClient
                     userinput = Console.ReadLine();
 
                     // Any integer ends the loop. It is not checked against the listed measures.
-                    if(int.TryParse(userinput, out int tmp))
+                    if(int.TryParse(userinput, out MeasureID))
                     {
-                        MeasureID = tmp;
                         break;
                     }
                     else
