@@ -115,7 +115,7 @@ namespace TestAppClient.Tests
         }
 
         [Fact]
-        public void Job5_ExportsMeasuredDatasetWithBoldHeaderAndOneRowPerRowId()
+        public void ExportsMeasuredDatasetWithBoldHeaderAndOneRowPerRowId()
         {
             string output = ProgramRunner.Main("TestAppClient", url, "2\n21\n101\n", dir);
 
@@ -128,7 +128,7 @@ namespace TestAppClient.Tests
         }
 
         [Fact]
-        public void Job6_WritesThreeCsvFilesOfJoinedRowsIn1251()
+        public void WritesThreeCsvFilesOfJoinedRowsIn1251()
         {
             ProgramRunner.Main("TestAppClientNew", url, "", dir);
 
