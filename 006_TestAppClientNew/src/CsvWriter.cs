@@ -18,7 +18,7 @@ namespace TestAppClientNew
     {
         StreamWriter _writer;
         public string delimiter { get; set; } = ";";
-        public string separator { get; set; } = "\"";
+        public string quote { get; set; } = "\"";
         public string dateFormat { get; set; } = "dd.MM.yyyy";
 
         public CsvWriter(Stream sw)
@@ -69,9 +69,9 @@ namespace TestAppClientNew
         /// </summary>
         public string EscapingStr(string val)
         {
-            // Every value passed here is always quoted, and any separator inside it is doubled;
+            // Every value passed here is always quoted, and any quote inside it is doubled;
             // for example, 'a"b' becomes '"a""b"'.
-            return separator + val.Replace(separator, separator + separator) + separator;
+            return quote + val.Replace(quote, quote + quote) + quote;
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace TestAppClientNew
                         values.Add("");
                     DateTime d = Convert.ToDateTime(dt);
 
-                    values.Add(separator + d.ToString(dateFormat) + separator);
+                    values.Add(quote + d.ToString(dateFormat) + quote);
                 }
                 else
                 {
